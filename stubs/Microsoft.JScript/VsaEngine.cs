@@ -89,13 +89,10 @@ namespace Microsoft.JScript.Vsa
                     : null;
                 var field = member as FieldInfo;
                 var type = member as System.Type;
-                if (field != null)
-                    return new PropertyDescriptor(_owner.ToScript(field.GetValue(scope)),
-                        PropertyFlag.ConfigurableEnumerableWritable);
-                if (type != null)
-                    return new PropertyDescriptor(TypeReference.CreateTypeReference(_owner.Jint, type),
-                        PropertyFlag.ConfigurableEnumerableWritable);
-                return PropertyDescriptor.Undefined;
+                var value = field != null ? _owner.ToScript(field.GetValue(scope))
+                    : type != null ? TypeReference.CreateTypeReference(_owner.Jint, type) : null;
+                return value == null ? PropertyDescriptor.Undefined
+                    : new PropertyDescriptor(value, PropertyFlag.ConfigurableEnumerableWritable);
             }
         }
     }
