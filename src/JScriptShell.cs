@@ -102,9 +102,9 @@ namespace Telvovan.JSShell
         public void Dispose()
         {
             CloseShell();
-            // Engine is only assigned by OpenShell, so disposing a shell that never opened fails
-            // here.
-            Engine.Close();
+            // Engine is only assigned by OpenShell; a shell that never opened has none to close.
+            if (Engine != null)
+                Engine.Close();
         }
     }
 

@@ -68,6 +68,7 @@ namespace Telvovan.JSShell.Tests
         [Fact]
         public void ShellRunsOnlyBetweenOpenAndClose()
         {
+            new ShellFactory<TestShell>().CreateShell().Dispose();
             var shell = new ShellFactory<TestShell>().CreateShell();
             Assert.Throws<ShellNotRunningException>(() => shell.Eval("1"));
             shell.OpenShell();
