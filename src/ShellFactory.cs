@@ -80,9 +80,9 @@ class __ShellImpl extends {1}.{0}
             string shellString = string.Format(StrShell, ShellType.Name, ShellType.Namespace, imports);
             CompilerResults results = JsCompiler
                 .CompileAssemblyFromSource(parameters, shellString);
-            // Any compiler error aborts creation; the error details stay in results.Errors and are
-            // not passed on.
-            if (results.Errors.Count > 0)
+            // Any compiler error, though no warning, aborts creation; the error details stay in
+            // results.Errors and are not passed on.
+            if (results.Errors.HasErrors)
             {
                 throw new CriticalException("Something has gone real wrong!!");
             }
