@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Function = System.Reflection.MethodInfo;
 
 namespace Telvovan.JSShell
 {
@@ -181,7 +180,7 @@ namespace Telvovan.JSShell
             }
         }
 
-        private ScriptFunction CreateFunction(Function member)
+        private ScriptFunction CreateFunction(MethodInfo member)
         {
             try
             {
